@@ -118,7 +118,7 @@ namespace Mivalix.PipeInfector
                 // spans columns 0 to 3.
                 if (cell.x - item.width / 2 >= 0 && cell.x + (item.width - 1) / 2 < 5
                     && cell.y - item.height / 2 >= 0 && cell.y + (item.height - 1) / 2 < 4 * editor.floorNumber
-                    && editor.CheckGridAvailability(cell, item: item))
+                    && editor.CheckGridAvailability(cell, null, item))
                 {
                     return cell;
                 }

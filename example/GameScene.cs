@@ -1,0 +1,9 @@
+namespace Example
+{
+    public static class GameScene
+    {
+        public static void Build()
+        {
+        }
+    }
+}

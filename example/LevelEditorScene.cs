@@ -1,0 +1,9 @@
+namespace Example
+{
+    public static class LevelEditorScene
+    {
+        public static void Build()
+        {
+        }
+    }
+}

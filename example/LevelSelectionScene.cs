@@ -1,0 +1,9 @@
+namespace Example
+{
+    public static class LevelSelectionScene
+    {
+        public static void Build()
+        {
+        }
+    }
+}

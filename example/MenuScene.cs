@@ -1,0 +1,9 @@
+namespace Example
+{
+    public static class MenuScene
+    {
+        public static void Build()
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Mivalix.PipeInfector {
+	public enum InAppMoneyType {
+		GAME_MONEY,
+		REAL_MONEY
+	}
+}

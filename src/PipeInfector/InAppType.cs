@@ -1,0 +1,12 @@
+namespace Mivalix.PipeInfector {
+	public enum InAppType {
+		BOOSTER_PACK,
+		DOUBLE_COINS,
+		TOOLBOX_PACK,
+		ROSOLVE_BOOSTER,
+		HINT_BOOSTER,
+		PAUSE_BOOSTER,
+		SLOW_MOTION_BOOSTER,
+		REVIVE_BOOSTER
+	}
+}

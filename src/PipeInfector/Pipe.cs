@@ -1,0 +1,5 @@
+namespace Mivalix.PipeInfector {
+    public class Pipe : SceneItem {
+        public PipeSpecialType specialType;
+    }
+}

@@ -1,0 +1,61 @@
+using UnityEngine;
+
+namespace Mivalix.PipeInfector {
+	/// <summary>
+	/// Buys shop items with coins.
+	/// </summary>
+	public class PurchaseManager : MonoBehaviour {
+
+		protected void Awake(){
+			foreach(var item in GetComponentsInChildren<InAppPurchaseItem>(true)){
+				item.purchaseManager = this;
+			}
+		}
+
+		/// <summary>
+		/// Takes the price from the coins and adds one to the item's count. Too few coins changes
+		/// nothing.
+		/// </summary>
+		public void PurchaseByCoin(InAppPurchaseItem item){
+			int coins = PlayerPrefs.GetInt("Golds", Constants.defaultCoinCount);
+			if(item.inAppMoneyType == InAppMoneyType.GAME_MONEY && coins >= item.price){
+				PlayerPrefs.SetInt("Golds", coins - (int)item.price);
+				switch(item.type){
+					case InAppType.BOOSTER_PACK:
+						Add("AutoResolve", Constants.defaultResolveCount);
+						Add("Hints", Constants.defaultHintCount);
+						Add("Pause", Constants.defaultPauseCount);
+						Add("SlowMotion", Constants.defaultSlowCount);
+						Add("PaidRevives", Constants.defaultReviveCount);
+						break;
+					case InAppType.DOUBLE_COINS:
+						PlayerPrefs.SetInt("CoinBooster", 1);
+						break;
+					case InAppType.TOOLBOX_PACK:
+						Add("ToolBox", Constants.defaultToolboxCount);
+						break;
+					case InAppType.ROSOLVE_BOOSTER:
+						Add("AutoResolve", Constants.defaultResolveCount);
+						break;
+					case InAppType.HINT_BOOSTER:
+						Add("Hints", Constants.defaultHintCount);
+						break;
+					case InAppType.PAUSE_BOOSTER:
+						Add("Pause", Constants.defaultPauseCount);
+						break;
+					case InAppType.SLOW_MOTION_BOOSTER:
+						Add("SlowMotion", Constants.defaultSlowCount);
+						break;
+					case InAppType.REVIVE_BOOSTER:
+						Add("PaidRevives", Constants.defaultReviveCount);
+						break;
+				}
+				item.UpdateAmount();
+			}
+		}
+
+		private void Add(string key, int def){
+			PlayerPrefs.SetInt(key, PlayerPrefs.GetInt(key, def) + 1);
+		}
+	}
+}
