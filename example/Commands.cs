@@ -64,10 +64,12 @@ namespace Example
             Engine.Frame();
         }
 
-        /// <summary> Presses at one point, moves in ten steps to the other and lets go there. </summary>
+        /// <summary> Presses at one point, moves just past the drag threshold, then in ten steps to the other and lets go there. </summary>
         public static void Drag(float x1, float y1, float x2, float y2)
         {
             Pointer(x1, y1, true);
+            var d = new Vector2(x2 - x1, y2 - y1);
+            if (d.magnitude > 0) Pointer(x1 + d.x * 11 / d.magnitude, y1 + d.y * 11 / d.magnitude, true);
             for (int i = 1; i <= 10; i++)
                 Pointer(x1 + (x2 - x1) * i / 10, y1 + (y2 - y1) * i / 10, true);
             Pointer(x2, y2, false);

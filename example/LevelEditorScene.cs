@@ -6,8 +6,8 @@ using B = Example.Build;
 
 namespace Example
 {
-    /// <summary> The level editor: cells 75 pixels apart from 560,60 in a scroll view, tool tabs and list (from 1300,760),
-    /// the editor's buttons, load and save panels, and a prefab per item under Prefabs/{ItemType}/{name}. </summary>
+    /// <summary> The level editor: cells 75 pixels apart from 560,60, tool tabs and list (from 1300,760), buttons, load and
+    /// save panels, and the item prefabs (Prefabs/{ItemType}/{name}). </summary>
     public static class LevelEditorScene
     {
         public static void Build()
@@ -30,7 +30,7 @@ namespace Example
             cell.tag = "SceneArea";
             e.cellPrefab = B.Prefab(cell.AddComponent<Cell>().gameObject);
 
-            // The item is a canvas of its own, so the dragged copy starts where its image is.
+            // A canvas of its own, so the dragged copy starts where the image is.
             var tool = B.Object("Tool", null, 0, 0, typeof(Canvas)).transform;
             B.Text("Text", tool, 0, 0);
             var image = B.Image("Image", tool, 0, 0, 100, 100).gameObject;
@@ -40,7 +40,7 @@ namespace Example
             B.Trigger(trigger, EventTriggerType.Drag, drag, "OnScroll");
             B.Trigger(trigger, EventTriggerType.EndDrag, drag, "OnDrop");
             e.toolPrefab = B.Prefab(tool.gameObject);
-            var tools = B.Object("ToolView", canvas, 1300, 760).AddComponent<ScrollRect>();
+            var tools = B.Add<ScrollRect>("ToolView", canvas, 1300, 760);
             tools.horizontal = false;
             e.toolContent = tools.content = (RectTransform)B.Object("ToolContent", tools.transform, 0, 0, typeof(GridLayoutGroup), typeof(Column)).transform;
             e.toolContent.localScale = Vector3.one * 0.75f;
@@ -60,8 +60,7 @@ namespace Example
             e.infectionDropDown = B.Add<Dropdown>("Infection", canvas, 330, 420);
             e.trashButton = B.Image("Trash", canvas, 1000, 60, 100, 100);
             e.faceFont = new Font();
-            e.screenShotCamera = B.Object("ScreenShotCamera", null, 0, 0, typeof(Camera)).GetComponent<Camera>();
-            e.screenShotCamera.enabled = false;
+            (e.screenShotCamera = B.Add<Camera>("ScreenShotCamera", null)).enabled = false;
 
             var load = e.loadPanel = B.Image("LoadPanel", canvas, 800, 450, 800, 800).gameObject;
             e.fileList = B.Object("Files", load.transform, 0, 300, typeof(Column)).transform;
@@ -70,7 +69,6 @@ namespace Example
             var save = e.savePanel = B.Image("SavePanel", canvas, 800, 450, 800, 400).gameObject;
             e.fileName = B.Add<InputField>("FileName", save.transform, 0, 50);
             B.Button("SaveLevel", save.transform, 0, -100, 300, 80, e, "SaveLevel");
-            B.Button("CloseSave", save.transform, 350, 150, 80, 80, save, "SetActive", "false");
             B.Button("Save", canvas, 330, 360, 200, 50, save, "SetActive", "true");
             load.SetActive(false);
             save.SetActive(false);
@@ -85,22 +83,18 @@ namespace Example
             B.EventSystem();
         }
 
-        /// <summary> An item prefab: its sprite (w x h pixels) and its size in cells. </summary>
+        /// <summary> An item prefab: its sprite (w x h pixels), its size in cells. </summary>
         static SceneItem Item<T>(string name, ItemType type, int width = 1, int height = 1, int w = 100, int h = 100) where T : SceneItem
         {
-            var go = new GameObject(name, typeof(SpriteRenderer));
-            go.GetComponent<SpriteRenderer>().sprite = B.Sprite(name, w, h);
-            var item = go.AddComponent<T>();
-            item.type = type;
-            item.width = width;
-            item.height = height;
-            B.Prefab(go, "Prefabs/" + type + "/" + name);
+            var item = new GameObject(name, typeof(SpriteRenderer), typeof(T)).GetComponent<T>();
+            item.GetComponent<SpriteRenderer>().sprite = B.Sprite(name, w, h);
+            (item.type, item.width, item.height) = (type, width, height);
+            B.Prefab(item.gameObject, "Prefabs/" + type + "/" + name);
             return item;
         }
     }
 
-    /// <summary> Unity's layout for a list: children one under another, a GridLayoutGroup cell (or 70) apart, and an
-    /// item's image stretched to the cell's height by its anchors. </summary>
+    /// <summary> Unity's list layout: children a GridLayoutGroup cell (or 70) apart downwards, images as tall as the cell. </summary>
     public class Column : MonoBehaviour
     {
         protected void LateUpdate()

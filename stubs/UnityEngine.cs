@@ -313,9 +313,9 @@ namespace UnityEngine
 
     public static class Application
     {
-        /// <summary> The device's data folder: the setting GAME_DATA_PATH, or ~/.game-data. </summary>
-        public static string persistentDataPath => Environment.GetEnvironmentVariable("GAME_DATA_PATH") is string p && p.Length > 0
-            ? p : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-data");
+        /// <summary> The device's data folder, which always exists: the setting GAME_DATA_PATH, or ~/.game-data. </summary>
+        public static string persistentDataPath => Directory.CreateDirectory(Environment.GetEnvironmentVariable("GAME_DATA_PATH") is string p && p.Length > 0
+            ? p : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-data")).FullName;
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isEditor => false;
         public static int targetFrameRate = 60;
@@ -354,7 +354,6 @@ namespace UnityEngine
 
         static void Save()
         {
-            Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllLines(FilePath, values.Select(p => p.Key + "\t" + Uri.EscapeDataString(p.Value)));
         }
 

@@ -159,7 +159,7 @@ namespace Mivalix.PipeInfector
 
         public void ShareCurrentLevel()
         {
-            if (currentFile != null)
+            if (!string.IsNullOrEmpty(currentFile))
                 ShareLevelFile(currentFile);
         }
 
