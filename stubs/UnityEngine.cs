@@ -189,7 +189,7 @@ namespace UnityEngine
 
         internal static GameObject CloneHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(source.name, true) { tag = source.tag, layer = source.layer };
+            var go = new GameObject(source.name, true) { tag = source.tag };
             go.SetActiveSilently(source.activeSelf);
             map[source] = go;
             foreach (var c in source.components)
@@ -389,8 +389,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e.GetType().Name + ": " + e.Message + Environment.NewLine + e.StackTrace?.Split('\n').FirstOrDefault()?.Trim());
     }
 }

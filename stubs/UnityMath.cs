@@ -101,7 +101,6 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public Vector2 size => new Vector2(width, height);
         public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
         public override string ToString() => $"(x:{x:0.##}, y:{y:0.##}, w:{width:0.##}, h:{height:0.##})";
     }
@@ -129,10 +128,9 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random random = new System.Random(1);
+        /// <summary> A fixed seed, so runs repeat. </summary>
+        static readonly System.Random random = new System.Random(1);
 
-        /// <summary> Lets the host restart the sequence, so runs repeat. </summary>
-        public static void InitState(int seed) { random = new System.Random(seed); }
         public static int Range(int min, int max) => max <= min ? min : random.Next(min, max);
         public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
     }

@@ -233,7 +233,6 @@ namespace UnityEngine
             catch (AggregateException e) { failure = e.InnerException?.Message ?? e.Message; }
         }
 
-        public bool isDone => request.IsCompleted;
         public string error { get { WaitDone(); return failure; } }
         public byte[] bytes { get { WaitDone(); return failure == null ? request.Result : new byte[0]; } }
         public string text => System.Text.Encoding.UTF8.GetString(bytes);

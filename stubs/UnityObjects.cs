@@ -74,7 +74,6 @@ namespace UnityEngine
         [NonSerialized] internal bool asset, keepOnLoad;
         [NonSerialized] Transform ownTransform;
         public string tag = "Untagged";
-        public int layer;
         bool active = true;
 
         public GameObject() : this("New Game Object") { }
@@ -299,8 +298,6 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
 
         public void Invoke(string methodName, float time) => Engine.Schedule(time, () => { if (this) Engine.CallByName(this, methodName, null); });
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
@@ -311,18 +308,7 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone;
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     /// <summary> A routine run by the player loop: it resumes after Update once what it waits for is over. </summary>
     public class Coroutine : YieldInstruction

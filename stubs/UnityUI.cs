@@ -264,14 +264,13 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, disabledColor;
-        public static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.gray, disabledColor = Color.gray };
+        public Color highlightedColor, pressedColor;
     }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public ColorBlock colors = ColorBlock.defaultColorBlock;
+        public ColorBlock colors;
     }
 
     public class Button : Selectable, IPointerHandler
