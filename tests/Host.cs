@@ -15,6 +15,7 @@ namespace Tests
         /// <summary> A fresh data path, with the given PlayerPrefs, before any scene starts. </summary>
         public static void Fresh(params (string key, int value)[] prefs)
         {
+            if (Directory.Exists(DataPath ?? "")) Directory.Delete(DataPath, true);
             DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
             foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
