@@ -66,7 +66,7 @@ namespace Example
             }
 
             var ads = B.Add<AdNetAds>("AdNetAds", canvas);
-            ads.appName = "pipeinfector";
+            ads.appName = "menu";
 
             var shop = B.Add<PurchaseManager>("Shop", canvas);
             for (var type = InAppType.BOOSTER_PACK; type <= InAppType.REVIVE_BOOSTER; type++)

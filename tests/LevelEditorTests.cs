@@ -142,8 +142,11 @@ namespace Tests
             Assert.Empty(AndroidJavaObject.startedActivities);
             Save("lvl");
             Tap("ShareCurrentLevel");
-            Assert.Contains("activity: android.intent.action.SEND text/xml android.intent.extra.STREAM=file://" + Host.DataPath + "/Levels/lvl.txt,"
-                + " android.intent.extra.TEXT=Pipe Infector Level Data, android.intent.extra.SUBJECT=Pipe Infector Level lvl", Host.Run("show"));
+            var intent = Assert.Single(AndroidJavaObject.startedActivities);
+            Assert.Equal(("android.intent.action.SEND", "text/xml", "file://" + Host.DataPath + "/Levels/lvl.txt"),
+                (intent.action, intent.type, intent.extras["android.intent.extra.STREAM"].ToString()));
+            Assert.EndsWith("Level Data", (string)intent.extras["android.intent.extra.TEXT"]);
+            Assert.EndsWith("Level lvl", (string)intent.extras["android.intent.extra.SUBJECT"]);
         }
 
         [Fact]

@@ -117,11 +117,11 @@ namespace Tests
             Host.Load("Menu");
             Assert.Contains("coords (x:0, y:0.75", Host.Run("frames 60", "show"));
             Assert.Equal(requests + 1, server.AdRequests);
-            Assert.True(File.Exists(Path.Combine(Host.DataPath, "adnetad_pipeinfector.dat")));
-            Assert.Contains("<url>http://ads.example/app/pipeinfector</url>", PlayerPrefs.GetString("AdNetAdData_pipeinfector"));
+            Assert.True(File.Exists(Path.Combine(Host.DataPath, "adnetad_menu.dat")));
+            Assert.Contains("<url>http://ads.example/app/menu</url>", PlayerPrefs.GetString("AdNetAdData_menu"));
             Assert.Contains("gui: texture 512x128 at (x:378, y:26, w:844, h:211) coords (x:0, y:0.5,", Host.Run("frames 240", "show"));
 
-            Assert.Contains("opened url: http://ads.example/app/pipeinfector", Host.Run("touch 800 769", "show"));
+            Assert.Contains("opened url: http://ads.example/app/menu", Host.Run("touch 800 769", "show"));
             lock (server.LoggedClicks) Assert.Equal((requests + 1).ToString(), server.LoggedClicks.Last());
             Touch("HideBanner");
             Assert.DoesNotContain("gui:", Host.Run("frames 120", "show"));
