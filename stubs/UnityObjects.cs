@@ -314,37 +314,27 @@ namespace UnityEngine
     public class Coroutine : YieldInstruction
     {
         readonly MonoBehaviour owner;
-        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        readonly IEnumerator routine;
         float waitUntil = float.MinValue;
         int waitFrame = -1;
         internal bool done;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; }
 
         internal bool Ready => Time.time >= waitUntil && Time.frameCount > waitFrame;
 
         internal void Step()
         {
-            while (!done && stack.Count > 0)
+            bool more = false;
+            if (owner && owner.gameObject.activeInHierarchy)
             {
-                if (!owner || !owner.gameObject.activeInHierarchy) { done = true; break; }
-                var top = stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); done = true; break; }
-                if (!more) { stack.Pop(); continue; }
-                var y = top.Current;
-                waitFrame = Time.frameCount;
-                waitUntil = float.MinValue;
-                if (y is WaitForSeconds w) waitUntil = Time.time + w.seconds;
-                else if (y is WWW www) www.WaitDone();
-                else if (y is IEnumerator nested) { stack.Push(nested); continue; }
-                else if (y is Coroutine other) stack.Push(other.Wait());
-                return;
+                try { more = routine.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); }
             }
-            done = true;
+            if (!more) { done = true; return; }
+            waitFrame = Time.frameCount;
+            waitUntil = routine.Current is WaitForSeconds w ? Time.time + w.seconds : float.MinValue;
+            if (routine.Current is WWW www) www.WaitDone();
         }
-
-        IEnumerator Wait() { while (!done) yield return null; }
     }
 }
