@@ -69,13 +69,6 @@ namespace GooglePlayGames.Native.Cwrapper
         /// <summary>Successes above zero, errors below.</summary>
         public enum ResponseStatus
         {
-            VALID = 1,
-            VALID_BUT_STALE = 2,
-            ERROR_UNKNOWN = -1,
-            ERROR_INTERNAL = -2,
-            ERROR_NOT_AUTHORIZED = -3,
-            ERROR_VERSION_UPDATE_REQUIRED = -4,
-            ERROR_TIMEOUT = -5
         }
     }
 

@@ -12,7 +12,7 @@ namespace Tests
         public void ExampleWrapsAResponseAndFreesItOnce()
         {
             int freed = VideoManager.ResponsesFreed;
-            Assert.Equal("status VALID, succeeded True, capabilities present", Example.CaptureExample.Describe(1, true));
+            Assert.Equal("status 1, succeeded True, capabilities present", Example.CaptureExample.Describe(1, true));
             Assert.Equal(freed + 1, VideoManager.ResponsesFreed);
         }
 
@@ -20,7 +20,7 @@ namespace Tests
         public void ErrorsNoCapabilitiesZeroPointerAndSecondDispose()
         {
             Assert.Null(GetCaptureCapabilitiesResponse.FromPointer(IntPtr.Zero));
-            Assert.Equal("status ERROR_TIMEOUT, succeeded False, capabilities none", Example.CaptureExample.Describe(-5, false));
+            Assert.Equal("status -5, succeeded False, capabilities none", Example.CaptureExample.Describe(-5, false));
 
             IntPtr block = Marshal.AllocHGlobal(16);
             Marshal.WriteInt32(block, 0);

@@ -56,6 +56,7 @@ namespace Tests
             Assert.Equal("On", sink.GetComponent<Animation>().playing);
             Assert.InRange(Until(() => actor.state == Actor.State.Walking), 119, 121);
             Assert.Null(sink.GetComponent<Animation>().playing);
+            Assert.All(sink.markers, m => Assert.True(m.enabled));
 
             Until(() => actor.state == Actor.State.Finished);
             var exit = Door(actor, true);

@@ -61,6 +61,7 @@ namespace Tests
             Host.Load("Menu", ("Golds", 5000), ("Hints", 4));
             Buy(InAppType.BOOSTER_PACK);
             Assert.Equal(new[] { 2, 5, 2, 2, 2 }, new[] { "AutoResolve", "Hints", "Pause", "SlowMotion", "PaidRevives" }.Select(k => PlayerPrefs.GetInt(k)));
+            Assert.Equal(new[] { "2", "5", "2", "2", "2" }, new[] { InAppType.ROSOLVE_BOOSTER, InAppType.HINT_BOOSTER, InAppType.PAUSE_BOOSTER, InAppType.SLOW_MOTION_BOOSTER, InAppType.REVIVE_BOOSTER }.Select(t => Item(t).amountText.text));
             Buy(InAppType.DOUBLE_COINS);
             Buy(InAppType.DOUBLE_COINS);
             Assert.Equal(1, PlayerPrefs.GetInt("CoinBooster"));

@@ -67,6 +67,9 @@ namespace Mivalix.PipeInfector {
 			if(animation != null){
 				animation.Stop();
 			}
+			foreach(var marker in markers){
+				marker.enabled = true;
+			}
 			actor = null;
 		}
 

@@ -6,15 +6,18 @@ namespace Mivalix.PipeInfector {
 	/// </summary>
 	public class PurchaseManager : MonoBehaviour {
 
+		private InAppPurchaseItem[] items;
+
 		protected void Awake(){
-			foreach(var item in GetComponentsInChildren<InAppPurchaseItem>(true)){
+			items = GetComponentsInChildren<InAppPurchaseItem>(true);
+			foreach(var item in items){
 				item.purchaseManager = this;
 			}
 		}
 
 		/// <summary>
-		/// Takes the price from the coins and adds one to the item's count. Too few coins changes
-		/// nothing.
+		/// Takes the price from the coins, adds one to the item's count and refreshes every item's
+		/// count. Too few coins changes nothing.
 		/// </summary>
 		public void PurchaseByCoin(InAppPurchaseItem item){
 			int coins = PlayerPrefs.GetInt("Golds", Constants.defaultCoinCount);
@@ -50,7 +53,9 @@ namespace Mivalix.PipeInfector {
 						Add("PaidRevives", Constants.defaultReviveCount);
 						break;
 				}
-				item.UpdateAmount();
+				foreach(var shown in items){
+					shown.UpdateAmount();
+				}
 			}
 		}
 
