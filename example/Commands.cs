@@ -12,7 +12,7 @@ namespace Example
     public static class Commands
     {
         public const string Help = "touch X Y | drag X1 Y1 X2 Y2 | key NAME | type OBJECT TEXT | send OBJECT METHOD [ARG] | frames N | show | quit"
-            + " | the scene's own: " + "resident, water, ff, tutorial, status (Game); hold, release (LevelEditor); buy (LevelSelection); ad (Menu)";
+            + " | the scene's own: " + "resident, water, ff, tutorial, status (Game); hold, release (LevelEditor); ad (Menu)";
 
         /// <summary> Commands that belong to one scene's host part, by name. </summary>
         public static Dictionary<string, Func<string[], string>> scene = new Dictionary<string, Func<string[], string>>();

@@ -13,15 +13,15 @@ namespace Example
     {
         public static void Build()
         {
-            // The card's purchase button: a store purchase.
-            Commands.scene["buy"] = a => { UnityPurchasing.Controller.InitiatePurchase(a[1]); Engine.Frame(); return ""; };
-
             var canvas = B.Canvas();
             var m = canvas.gameObject.AddComponent<LevelSelectionManager>();
             m.canvas = canvas.GetComponent<Canvas>();
             var scroll = m.scrollRect = B.Image("Scroll", canvas, 800, 450, 1600, 900).gameObject.AddComponent<ScrollRect>();
             scroll.vertical = false;
-            m.root = scroll.content = R("Root", scroll.transform);
+            // The device's view is one card wide.
+            scroll.viewport = R("Viewport", scroll.transform);
+            scroll.viewport.sizeDelta = new Vector2(900, 900);
+            m.root = scroll.content = R("Root", scroll.viewport);
             m.objectsRoot = R("Objects", m.root);
             m.levelPrefabs = Enumerable.Repeat(Card("Card", false), 5).ToArray();
             m.scapePrefabs = new[] { Card("Scenery", true) };
@@ -112,6 +112,9 @@ namespace Example
             c.youNeedText = B.Text("YouNeed", panel, 100, 100, 400, 120);
             c.purchaseInfectorGhost = B.Add<SkeletonGraphic>("Ghost", panel, -200, 50);
             c.purchaseButton = B.Image("Unlock", panel, 100, -60, 300, 100).gameObject.AddComponent<CanvasGroup>();
+            var unlock = c.purchaseButton.gameObject.AddComponent<Button>().gameObject.AddComponent<IAPButton>();
+            unlock.productId = "com.mivalix.pipeinfector.unlock_infector";
+            unlock.onPurchaseComplete.AddPersistentListener(c, "PurchaseInfector");
             panel.gameObject.SetActive(false);
             c.startButton = B.Add<SkeletonGraphic>("Start", t, 0, -280);
             B.Size(c.startButton, 300, 120);

@@ -1,8 +1,10 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing), a billing store: it reads the product catalog and answers every
-// purchase unpaid, unless a test's own call makes it pay.
+// purchase unpaid, unless a test's own call makes it pay; and its IAP button, which buys through that store.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using UnityEngine.Events;
 
 namespace UnityEngine.Purchasing
 {
@@ -99,14 +101,40 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        /// <summary> The store's controller, for the host: what the store's buy button calls. </summary>
-        public static IStoreController Controller;
-
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             var store = new StoreController(listener, builder.products);
-            Controller = store;
             listener.OnInitialized(store, store);
+        }
+    }
+
+    /// <summary> The IAP button on a Button: a click buys its product through a store of its own, set up from the catalog,
+    /// and a paid purchase hands the product to onPurchaseComplete. </summary>
+    public class IAPButton : MonoBehaviour, IStoreListener
+    {
+        [Serializable]
+        public class OnPurchaseCompletedEvent : UnityEvent<Product> { }
+
+        public string productId;
+        public OnPurchaseCompletedEvent onPurchaseComplete = new OnPurchaseCompletedEvent();
+        IStoreController controller;
+
+        protected void Start()
+        {
+            var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+            foreach (var product in ProductCatalog.LoadDefaultCatalog().allProducts) builder.AddProduct(product.id, product.type);
+            UnityPurchasing.Initialize(this, builder);
+            GetComponent<UI.Button>().onClick.AddListener(() => controller.InitiatePurchase(productId));
+        }
+
+        public void OnInitialized(IStoreController controller, IExtensionProvider extensions) => this.controller = controller;
+        public void OnInitializeFailed(InitializationFailureReason error) { }
+        public void OnPurchaseFailed(Product product, PurchaseFailureReason reason) { }
+
+        public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
+        {
+            onPurchaseComplete.Invoke(e.purchasedProduct);
+            return PurchaseProcessingResult.Complete;
         }
     }
 }

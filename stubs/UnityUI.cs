@@ -281,8 +281,12 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
         bool IPointerHandler.Takes(EventTriggerType type) => type == EventTriggerType.PointerClick;
+
+        /// <summary> A click calls onClick unless the button, or a CanvasGroup above it, is not interactable. </summary>
         void IPointerHandler.Take(EventTriggerType type, PointerEventData data)
         {
+            for (var t = transform; t != null; t = t.parent)
+                if (t.GetComponent<CanvasGroup>() is CanvasGroup group && !group.interactable) return;
             if (interactable) onClick.Invoke();
         }
     }
@@ -306,13 +310,21 @@ namespace UnityEngine.UI
         public int value;
     }
 
-    /// <summary> Drags move its content on the allowed axes; once let go the content glides on and slows down. </summary>
+    /// <summary> Drags move its content on the allowed axes; once let go the content glides on and slows down. The content
+    /// stays within its bounds: from where the scene put it (its start) it scrolls over its size less the viewport's and no
+    /// further, as Unity's clamped movement does for a content laid out from its start edge. </summary>
     public class ScrollRect : UIBehaviour, IPointerHandler
     {
-        public RectTransform content;
+        public RectTransform content, viewport;
         public bool horizontal = true, vertical = true;
         public Vector2 velocity;
         [NonSerialized] bool dragging;
+        [NonSerialized] Vector2 start;
+
+        protected void Awake()
+        {
+            if (content != null) start = content.anchoredPosition;
+        }
 
         bool IPointerHandler.Takes(EventTriggerType type) => type == EventTriggerType.BeginDrag || type == EventTriggerType.Drag || type == EventTriggerType.EndDrag;
         void IPointerHandler.Take(EventTriggerType type, PointerEventData data)
@@ -320,8 +332,8 @@ namespace UnityEngine.UI
             dragging = type != EventTriggerType.EndDrag;
             if (type != EventTriggerType.Drag) return;
             var delta = new Vector2(horizontal ? data.delta.x : 0, vertical ? data.delta.y : 0);
-            content.anchoredPosition += delta;
             velocity = delta / Mathf.Max(Time.deltaTime, 1e-4f);
+            Move(delta);
         }
 
         protected void LateUpdate()
@@ -329,7 +341,17 @@ namespace UnityEngine.UI
             if (dragging || content == null) return;
             velocity = velocity * (float)Math.Pow(0.135f, Time.deltaTime);
             if (velocity.magnitude < 1f) velocity = Vector2.zero;
-            content.anchoredPosition += velocity * Time.deltaTime;
+            Move(velocity * Time.deltaTime);
+        }
+
+        /// <summary> Moves the content within its bounds; at a bound it stops. </summary>
+        void Move(Vector2 delta)
+        {
+            Vector2 size = Vector3.Scale(content.sizeDelta, content.localScale), view = (viewport ?? (RectTransform)transform).sizeDelta;
+            var to = content.anchoredPosition + delta;
+            var bounded = new Vector2(Mathf.Clamp(to.x, start.x - Math.Max(0, size.x - view.x), start.x), Mathf.Clamp(to.y, start.y - Math.Max(0, size.y - view.y), start.y));
+            if (bounded != to) velocity = Vector2.zero;
+            content.anchoredPosition = bounded;
         }
     }
 

@@ -41,15 +41,27 @@ namespace Tests
             Assert.False(Centre().infectionCounter.gameObject.activeSelf);
             Host.Run("touch 80 450", "frames 30", "touch 80 450", "frames 30");
             Assert.Equal(Card(1, 1), Centre());
+            var m = Host.Find<LevelSelectionManager>("Canvas");
+            Host.Run("drag 300 450 1300 450"); // past the first stage: the street stops at its start
+            Assert.Equal(0, m.root.anchoredPosition.x);
+            Host.Run("frames 60");
+            Assert.Equal(Card(1, 1), Centre());
 
             Host.Run("touch 800 40", "frames 30");
             Assert.Equal(("No. 1/45", "LockedArea03Idle"), (Centre().levelNameText.text, Anim(Centre().startButton)));
             Assert.True(Centre().purchasePanel.activeSelf);
-            var toggles = Host.Find<LevelSelectionManager>("Canvas").streetToggles;
-            Assert.Equal(new[] { false, false, true, false, false }, toggles.Select(t => t.enabled));
+            Assert.Equal(new[] { false, false, true, false, false }, m.streetToggles.Select(t => t.enabled));
 
             Host.Run("touch 80 840", "frames 40");
             Assert.Equal("Menu", Scene);
+
+            // Every stage played: the street starts at its end, and stops there.
+            Host.Load("LevelSelection", Constants.stageCountsInAreas.SelectMany((n, a) => Enumerable.Range(1, n).Select(st => ("Stars" + (a + 1) + "-" + st, 1))).ToArray());
+            m = Host.Find<LevelSelectionManager>("Canvas");
+            Host.Run("frames 60", "drag 1300 450 300 450");
+            Assert.InRange(m.root.anchoredPosition.x, -(m.levels.Count - 1) * 900f, -(m.levels.Count - 2) * 900f);
+            Host.Run("frames 60");
+            Assert.Equal(Card(5, 61), Centre());
         }
 
         [Fact]
@@ -95,21 +107,26 @@ namespace Tests
         }
 
         [Fact]
-        public void StoreUnlocksOnlyWhenPaidAndOnlyForItsProduct()
+        public void UnlockButtonBuysOnceOnlyWhenPaidAndInteractableAndOnlyItsProduct()
         {
-            Host.Load("LevelSelection");
-            Host.Run("frames 30", "buy " + UnlockId, "frames 300");
+            Host.Load("LevelSelection", ("Infection", 100));
+            Host.Run("frames 30", "touch 680 40", "frames 30", "touch 900 390", "frames 300");
             Assert.Equal(0, PlayerPrefs.GetInt("Unlock"));
             try
             {
                 Store.Pays = true;
-                Host.Run("buy " + UnlockId, "frames 300", "touch 680 40", "frames 30");
+                Host.Run("touch 800 40", "frames 30", "touch 900 390", "frames 300"); // street 3: its button is not interactable
+                Assert.Equal(0, PlayerPrefs.GetInt("Unlock"));
+                Host.Run("touch 680 40", "frames 30", "touch 900 390", "frames 70");
             }
             finally
             {
                 Store.Pays = false;
             }
             Assert.Equal(1, PlayerPrefs.GetInt("Unlock"));
+            Assert.Equal("Infector02Idle", Anim(Host.Find<SkeletonGraphic>("Infector")));
+            Assert.Equal(100, Social.progress["LOOK_AT_THAT"]);
+            Host.Run("frames 200");
             Assert.Equal("LvlCounter02", Anim(Centre().startButton));
 
             Centre().PurchaseInfector(new Product(new ProductDefinition("other", ProductType.Consumable)));
