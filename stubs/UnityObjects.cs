@@ -295,6 +295,8 @@ namespace UnityEngine
             return c;
         }
 
+        public void StopCoroutine(Coroutine routine) { routine.done = true; coroutines.Remove(routine); }
+
         public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
 
         public void Invoke(string methodName, float time) => Engine.Schedule(time, () => { if (this) Engine.CallByName(this, methodName, null); });

@@ -54,7 +54,7 @@ namespace Tests
             Place(0, 1, 5);
             var kept = Assert.IsType<CellItem>(e.grid[1, 1, 1]);
             Tap("FloorMinus", "FloorMinus", "FloorMinus");
-            Assert.Equal(20, Cells());
+            Assert.Equal((20, 1, 1), (Cells(), e.level.items.Count, e.gridRoot.childCount)); // the item on a removed floor goes
             for (int i = 0; i < 20; i++) Tap("FloorPlus");
             Assert.Equal(("Floors : 20", 400, kept, null), (e.floorsText.text, Cells(), e.grid[1, 1, 1], e.grid[1, 5, 1]));
             Tap("ToggleGrid");
@@ -91,6 +91,7 @@ namespace Tests
             Place(1, 1, 1);
             Place(1, 6, 1);
             Assert.Equal(1, e.gridRoot.childCount);
+            Assert.False(e.CheckGridAvailability(e.cells[0, 0], null, e.rooms[0])); // a 2x2 room reaches off the grid
             Tap("Props");
             Place(1, 1, 1);
             Assert.Equal(e.overlayGridRoot, e.grid[1, 1, 2].transform.parent);

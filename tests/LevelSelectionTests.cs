@@ -52,7 +52,7 @@ namespace Tests
             Assert.True(Centre().purchasePanel.activeSelf);
             Assert.Equal(new[] { false, false, true, false, false }, m.streetToggles.Select(t => t.enabled));
 
-            Host.Run("touch 80 840", "frames 40");
+            Host.Run("touch 80 840", "touch 1520 450", "frames 40"); // next stage while the fade runs
             Assert.Equal("Menu", Scene);
 
             // Every stage played: the street starts at its end, and stops there.

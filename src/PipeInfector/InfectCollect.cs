@@ -36,7 +36,7 @@ namespace Mivalix.PipeInfector
                 if (!toFinal)
                 {
                     velocity = ((rt.position - lastPosition) / deltaTime) / 5000f;                    
-                    lastPosition = rt.anchoredPosition;
+                    lastPosition = rt.position;
                 }
                 else
                 {                

@@ -538,6 +538,7 @@ namespace Mivalix.PipeInfector
                 screenShotCamera.Render();
 
                 SaveToFile(renderTarget, Application.persistentDataPath + "/" + rooms[i].gameObject.name + ".png");
+                Destroy(renderTarget);
 
                 Destroy(go);
             }
@@ -562,6 +563,7 @@ namespace Mivalix.PipeInfector
                 screenShotCamera.Render();
 
                 SaveToFile(renderTarget, Application.persistentDataPath + "/" + tanks[i].gameObject.name + ".png");
+                Destroy(renderTarget);
 
                 Destroy(go);
             }
@@ -606,6 +608,23 @@ namespace Mivalix.PipeInfector
                 int min0 = Mathf.Min(grid.GetUpperBound(0), oldGrid.GetUpperBound(0));
                 int min1 = Mathf.Min(grid.GetUpperBound(1), oldGrid.GetUpperBound(1));
                 int min2 = Mathf.Min(grid.GetUpperBound(2), oldGrid.GetUpperBound(2));
+
+                // Items that reach into a removed floor leave the level and the screen.
+                for (int j = oldGrid.GetLength(1); j <= grid.GetUpperBound(1); j++)
+                {
+                    for (int i = 0; i <= min0; i++)
+                    {
+                        for (int k = 0; k <= min2; k++)
+                        {
+                            CellItem item = grid[i, j, k];
+                            if (item != null)
+                            {
+                                RemoveSceneItem(item.cell, item.item, item);
+                                Destroy(item.gameObject);
+                            }
+                        }
+                    }
+                }
 
                 for (int i = 0; i <= min0; i++)
                 {
@@ -830,7 +849,9 @@ namespace Mivalix.PipeInfector
                 {
                     // An item only blocks itself if it is a different CellItem. This lets an item
                     // already on the grid be checked again at a new cell while its old footprint
-                    // is still marked.
+                    // is still marked. A footprint that leaves the grid does not fit.
+                    if (j < 0 || j > grid.GetUpperBound(0) || i < 0 || i > grid.GetUpperBound(1))
+                        return false;
                     CellItem currentItem = grid[j, i, layer];
                     if (currentItem != null && currentItem != item)
                         return false;

@@ -158,7 +158,7 @@ namespace Mivalix.PipeInfector
 			source.spatialBlend = 0f;
 			source.clip = clip;
 			source.Play();
-			Object.Destroy(source, clip.length);
+			Object.Destroy(go, clip.length);
 		}
 		
 		private IEnumerator LoadScene()

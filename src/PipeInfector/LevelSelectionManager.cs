@@ -42,6 +42,7 @@ namespace Mivalix.PipeInfector
 		private Canvas fadeCanvas;
         private int lastView = -1;
         private int snapObject = -1;
+        private Coroutine scrolling;
 
 		protected void Awake()
 		{
@@ -211,7 +212,7 @@ namespace Mivalix.PipeInfector
                 }
             }
 
-            var view2 = Mathf.RoundToInt(-root.anchoredPosition.x / 900);
+            var view2 = Mathf.Clamp(Mathf.RoundToInt(-root.anchoredPosition.x / 900), 0, objects.Count - 1);
 
             if (view2 != lastView)
             {
@@ -309,8 +310,8 @@ public void OnInitializeFailed(InitializationFailureReason error)
                 snapObject += 1;
                 if(itemsToLoad[snapObject].stage >= 0)
                 {
-                    StopAllCoroutines();
-                    StartCoroutine(ScrollToView(root.anchoredPosition, new Vector2(-snapObject * 900, 0)));
+                    if (scrolling != null) StopCoroutine(scrolling);
+                    scrolling = StartCoroutine(ScrollToView(root.anchoredPosition, new Vector2(-snapObject * 900, 0)));
                     break;
                 }
             }
@@ -322,8 +323,8 @@ public void OnInitializeFailed(InitializationFailureReason error)
                 snapObject -= 1;
                 if(itemsToLoad[snapObject].stage >= 0)
                 {
-                    StopAllCoroutines();
-                    StartCoroutine(ScrollToView(root.anchoredPosition, new Vector2(-snapObject * 900, 0)));
+                    if (scrolling != null) StopCoroutine(scrolling);
+                    scrolling = StartCoroutine(ScrollToView(root.anchoredPosition, new Vector2(-snapObject * 900, 0)));
                     break;
                 }
             }
