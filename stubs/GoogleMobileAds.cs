@@ -38,10 +38,11 @@ namespace GoogleMobileAds.Api
         public event EventHandler<EventArgs> OnAdLoaded, OnAdClosed;
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
         bool loaded;
+        protected bool shown;
 
-        protected void Load()
+        protected void Load(bool usable = true)
         {
-            bool fill = !AdNetwork.NoFill;
+            bool fill = usable && !AdNetwork.NoFill;
             Engine.Schedule(0f, () =>
             {
                 loaded = fill;
@@ -56,6 +57,7 @@ namespace GoogleMobileAds.Api
         {
             if (!loaded) return;
             loaded = false;
+            shown = true;
             Engine.Pause(true);
             Engine.Schedule(AdNetwork.AdSeconds, () =>
             {
@@ -68,10 +70,11 @@ namespace GoogleMobileAds.Api
         protected virtual void Watched() { }
     }
 
+    /// <summary> Single use: once shown, it loads no more. </summary>
     public class InterstitialAd : Ad
     {
         public InterstitialAd(string adUnitId) { }
-        public void LoadAd(AdRequest request) => Load();
+        public void LoadAd(AdRequest request) => Load(!shown);
     }
 
     public class RewardBasedVideoAd : Ad

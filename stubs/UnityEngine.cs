@@ -74,9 +74,12 @@ namespace UnityEngine
                 }
             foreach (var b in Behaviours())
                 if (b.isActiveAndEnabled && b.started) Call(b, "LateUpdate");
-            GUI.BeginFrame();
-            foreach (var b in Behaviours())
-                if (b.isActiveAndEnabled && b.started) Call(b, "OnGUI");
+            foreach (var type in GUI.BeginFrame())
+            {
+                Event.current.type = type;
+                foreach (var b in Behaviours())
+                    if (b.isActiveAndEnabled && b.started) Call(b, "OnGUI");
+            }
             foreach (var d in destroyQueue.Where(d => Time.time >= d.time).ToList())
             {
                 destroyQueue.Remove(d);

@@ -195,23 +195,38 @@ namespace UnityEngine
 
     public class GUIStyle { }
 
-    /// <summary> Immediate-mode GUI: keeps what is drawn each frame; a button is true when the pointer was released inside it
-    /// (GUI rects have their origin at the top left). </summary>
+    public enum EventType { MouseUp, Repaint, Layout }
+
+    /// <summary> The GUI event that OnGUI is called for. </summary>
+    public class Event
+    {
+        public static Event current { get; } = new Event();
+        public EventType type;
+    }
+
+    /// <summary> Immediate-mode GUI: OnGUI runs for a layout, a mouse up when the pointer was released, and a repaint each frame;
+    /// keeps what the repaint draws; a button is true at the mouse up inside it (GUI rects have their origin at the top left). </summary>
     public static class GUI
     {
         public static int depth;
         public static Color color = Color.white;
         public static List<string> drawn = new List<string>();
 
-        internal static void BeginFrame() => drawn.Clear();
+        internal static EventType[] BeginFrame()
+        {
+            drawn.Clear();
+            return Input.GetMouseButtonUp(0) ? new[] { EventType.Layout, EventType.MouseUp, EventType.Repaint } : new[] { EventType.Layout, EventType.Repaint };
+        }
 
-        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) =>
-            drawn.Add($"texture {image?.width}x{image?.height} at {position} coords {texCoords} alpha {color.a:0.##}");
+        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords)
+        {
+            if (Event.current.type == EventType.Repaint) drawn.Add($"texture {image?.width}x{image?.height} at {position} coords {texCoords} alpha {color.a:0.##}");
+        }
 
         public static bool Button(Rect position, string text, GUIStyle style)
         {
             var p = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
-            return Input.GetMouseButtonUp(0) && position.Contains(p);
+            return Event.current.type == EventType.MouseUp && position.Contains(p);
         }
     }
 

@@ -80,7 +80,7 @@ namespace Tests
             Assert.False(AdManager.isAdShown);
             Assert.Contains("app resumed", Host.Run("ad log"));
 
-            Host.Run("ad interstitial load");
+            Assert.DoesNotContain("failed", Host.Run("ad interstitial load")); // a new one after the shown one
             Engine.Frames(117 * 60); // past 120 s from the show, not from the close
             Assert.DoesNotContain("loaded", Host.Run("ad interstitial load"));
             Engine.Frames(4 * 60);

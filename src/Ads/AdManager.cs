@@ -35,6 +35,7 @@ namespace Mivalix.Ads {
 		private static float lastInterstitialShown = -1000f;
 		private static float lastRewardShown = -1000f;
 
+		private static string interstitialId;
 		private static InterstitialAd interstitialAd;
 		private static RewardBasedVideoAd rewardAd;
 
@@ -63,8 +64,6 @@ namespace Mivalix.Ads {
 		}
 
 		private static void AddListeners() {
-
-			string interstitialId = null;
 
 			if (Application.platform == RuntimePlatform.Android) {
 				interstitialId = interstitialIdAndroid;
@@ -129,6 +128,12 @@ namespace Mivalix.Ads {
 		private static void InterstitialAd_OnAdClosed(object sender, System.EventArgs e) {
 			// The cooldown starts when the interstitial closes, not when it is shown.
 			lastInterstitialShown = Time.time;
+
+			// An interstitial is shown once, so a new one takes the next request.
+			interstitialAd = new InterstitialAd(interstitialId);
+			interstitialAd.OnAdLoaded += Interstitial_OnAdLoaded;
+			interstitialAd.OnAdFailedToLoad += Interstitial_OnAdFailedToLoad;
+			interstitialAd.OnAdClosed += InterstitialAd_OnAdClosed;
 		}
 
 		public static void ShowInterstitial() {

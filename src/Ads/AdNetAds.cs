@@ -57,11 +57,13 @@ namespace Mivalix.Ads {
 				return;
 			}
 			
-			timer += Time.deltaTime;
+			// OnGUI runs for several events a frame; time moves on at the repaint alone.
+			float deltaTime = Event.current.type == EventType.Repaint ? Time.deltaTime : 0f;
+			timer += deltaTime;
 			// p advances a quarter of the texture every 4 s. Example: timer 9 s gives (int)2.25 /
 			// 4 = 0.5. Repeat wrap lets the offset keep growing.
 			float p = (int)(timer / 4f) / 4f;
-			pos = Mathf.Lerp(pos, p, Time.deltaTime * 8f);
+			pos = Mathf.Lerp(pos, p, deltaTime * 8f);
 			GUI.depth = 10;
 			
 			// Banner is 4:1. Example: a 1080 px high screen gives height 254 and width 1016.
@@ -81,7 +83,7 @@ namespace Mivalix.Ads {
 				break;
 			}
 			
-			alpha = Mathf.Lerp(alpha, toAlpha, Time.deltaTime * 4f);
+			alpha = Mathf.Lerp(alpha, toAlpha, deltaTime * 4f);
 			
 			// Skips drawing and the click area while faded out.
 			if (alpha <= 0.01f) {
@@ -164,6 +166,7 @@ namespace Mivalix.Ads {
 								tex.LoadImage(bytes);
 								tex.Apply();
 								
+								Destroy(adTexture);
 								adTexture = tex;
 								tex = null;
 								
@@ -199,6 +202,7 @@ namespace Mivalix.Ads {
 						tex.LoadImage(bytes);
 						tex.Apply();
 
+						Destroy(adTexture);
 						adTexture = tex;
 						tex = null;
 						
@@ -218,6 +222,7 @@ namespace Mivalix.Ads {
 		}
 		
 		private void OnDestroy() {
+			Destroy(adTexture);
 			adTexture = null;
 		}
 	}
