@@ -17,12 +17,12 @@ public class AnimationHandler : MonoBehaviour
 	{
 		// A trailing underscore marks a looping animation: "idle_" plays "idle" looping on track
 		// 1.
-		bool f = newAnimation.EndsWith("_");
-		if(f)
+		bool loop = newAnimation.EndsWith("_");
+		if(loop)
 		{
 			newAnimation = newAnimation.Substring(0, newAnimation.Length-1);
 		}
-		skeleton.state.SetAnimation( 1, newAnimation, f );
+		skeleton.state.SetAnimation( 1, newAnimation, loop );
 	}
 } // AnimationHandler
 

@@ -21,9 +21,9 @@ public class FillPerformances : MonoBehaviour {
 			items[i].SetActive(i <= unlock);
 			items[5+i].SetActive(i > unlock);
 
-			int r1 = 0;
-			int r2 = 0;
-			int r3 = 0;
+			int buildingCount = 0;
+			int starCount = 0;
+			int infectionCount = 0;
 			for(int j=0;j<Constants.stageCountsInAreas[i];j++)
 			{
 				int star = PlayerPrefs.GetInt("Stars" + (i+1) + "-" + (j+1), -1);
@@ -32,14 +32,14 @@ public class FillPerformances : MonoBehaviour {
 				int building = star < 0 ? 0 : 1; 
 				int inf	= PlayerPrefs.GetInt("Infect" + (i+1) + "-" + (j+1), 0);
 
-				r1 += building;
-				r2 += Mathf.Max(star, 0);
-				r3 += inf;
+				buildingCount += building;
+				starCount += Mathf.Max(star, 0);
+				infectionCount += inf;
 			}
-			buildingTexts[i].text = r1 + "/" + Constants.stageCountsInAreas[i];
+			buildingTexts[i].text = buildingCount + "/" + Constants.stageCountsInAreas[i];
 			// Three stars per stage at most, so an area of 30 stages shows "n/90".
-			starTexts[i].text = r2 + "/" + (Constants.stageCountsInAreas[i] * 3);
-			infectionTexts[i].text = r3 + "/" + Constants.packTotalTargetInfections[i];
+			starTexts[i].text = starCount + "/" + (Constants.stageCountsInAreas[i] * 3);
+			infectionTexts[i].text = infectionCount + "/" + Constants.packTotalTargetInfections[i];
 		}
 	}
 

@@ -14,12 +14,12 @@ namespace Mivalix.PipeInfector
         private bool toFinal, done;
         private RectTransform rt;
         private Vector3 lastPosition = Vector3.zero;
-        private Image sr;
+        private Image image;
 
         protected void Start()
         {
             rt = GetComponent<RectTransform>();
-            sr = GetComponent<Image>();
+            image = GetComponent<Image>();
         }
         public void AnimationComplete()
         {
@@ -45,7 +45,7 @@ namespace Mivalix.PipeInfector
                     rt.position += pos;
                     transform.localScale = Mathf.Min(0.6f, transform.localScale.magnitude * Mathf.Max(0.95f, 1f - deltaTime * 2f)) * Vector3.one;
                     var alpha = Mathf.Clamp01(direction.magnitude - 1);
-                    sr.color = new Color(1f, 1f, 1f, alpha);
+                    image.color = new Color(1f, 1f, 1f, alpha);
                     if (alpha < 1f && !done)
                     {
                         done = true;

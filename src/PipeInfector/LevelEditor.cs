@@ -599,18 +599,18 @@ namespace Mivalix.PipeInfector
         {
             cells = new Cell[5, floors * 4];
 
-            CellItem[,,] oldGrid = new CellItem[5, floors * 4, 3];
+            CellItem[,,] newGrid = new CellItem[5, floors * 4, 3];
 
             if (!clear)
             {
                 // GetUpperBound is -1 on the initial 0x0x0 grid, so nothing is copied the first
                 // time. When floors shrink, only rows that still exist are copied.
-                int min0 = Mathf.Min(grid.GetUpperBound(0), oldGrid.GetUpperBound(0));
-                int min1 = Mathf.Min(grid.GetUpperBound(1), oldGrid.GetUpperBound(1));
-                int min2 = Mathf.Min(grid.GetUpperBound(2), oldGrid.GetUpperBound(2));
+                int min0 = Mathf.Min(grid.GetUpperBound(0), newGrid.GetUpperBound(0));
+                int min1 = Mathf.Min(grid.GetUpperBound(1), newGrid.GetUpperBound(1));
+                int min2 = Mathf.Min(grid.GetUpperBound(2), newGrid.GetUpperBound(2));
 
                 // Items that reach into a removed floor leave the level and the screen.
-                for (int j = oldGrid.GetLength(1); j <= grid.GetUpperBound(1); j++)
+                for (int j = newGrid.GetLength(1); j <= grid.GetUpperBound(1); j++)
                 {
                     for (int i = 0; i <= min0; i++)
                     {
@@ -632,7 +632,7 @@ namespace Mivalix.PipeInfector
                     {
                         for (int k = 0; k <= min2; k++)
                         {
-                            oldGrid[i, j, k] = grid[i, j, k];
+                            newGrid[i, j, k] = grid[i, j, k];
                         }
                     }
                 }
@@ -642,7 +642,7 @@ namespace Mivalix.PipeInfector
                 level = new LevelContent();
             }
 
-            grid = oldGrid;
+            grid = newGrid;
 
             level.floors = floors;
 

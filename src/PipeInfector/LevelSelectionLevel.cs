@@ -74,7 +74,7 @@ namespace Mivalix.PipeInfector
 					purchasePanel.gameObject.SetActive(true);
 					var infectorName = Strings.infectorNames[area];
 					var colorCode = infectorColors[area];
-					var coloCorde = (Mathf.RoundToInt(colorCode.r * 255f)).ToString("X2") + (Mathf.RoundToInt(colorCode.g * 255f)).ToString("X2") + (Mathf.RoundToInt(colorCode.b * 255f)).ToString("X2");
+					var colorHex = (Mathf.RoundToInt(colorCode.r * 255f)).ToString("X2") + (Mathf.RoundToInt(colorCode.g * 255f)).ToString("X2") + (Mathf.RoundToInt(colorCode.b * 255f)).ToString("X2");
 					youNeedText.text = string.Format("{0} REQUIRED\n<color=#FFFF00>{1}</color> REMAINED", requirement, requirement - infectionProgress);
 					purchaseInfectorGhost.AnimationState.SetAnimation(0, "Infector0" + (area + 1) + "Idle", true);
 				}

@@ -117,7 +117,7 @@ namespace Mivalix.PipeInfector
         {               
             areas = new int[Constants.stageCountsInAreas.Length];
             var offset = 0;
-            var firstTime = true;
+            var previousDone = true;
             for (var i = 0; i < Constants.stageCountsInAreas.Length; i++)
             {                
                 areas[i] = offset;
@@ -127,14 +127,14 @@ namespace Mivalix.PipeInfector
                     item.prefab = levelPrefabs[i];
                     item.area = i;
                     item.stage = j;
-                    item.isDone = firstTime;
+                    item.isDone = previousDone;
                     itemsToLoad.Add(item);
                     objects.Add(null);
 					levels.Add(null);
 					offset += 1;
-                    firstTime = PlayerPrefs.GetInt("Stars" + (i + 1) + "-" + (j + 1), -1) >= 0;
+                    previousDone = PlayerPrefs.GetInt("Stars" + (i + 1) + "-" + (j + 1), -1) >= 0;
 					
-					if (firstTime)
+					if (previousDone)
 					{
 						snapObject = offset;
 						root.anchoredPosition = new Vector2(-snapObject * 900, 0);
@@ -212,19 +212,19 @@ namespace Mivalix.PipeInfector
                 }
             }
 
-            var view2 = Mathf.Clamp(Mathf.RoundToInt(-root.anchoredPosition.x / 900), 0, objects.Count - 1);
+            var currentView = Mathf.Clamp(Mathf.RoundToInt(-root.anchoredPosition.x / 900), 0, objects.Count - 1);
 
-            if (view2 != lastView)
+            if (currentView != lastView)
             {
-                for (var i = Mathf.Max(0, view2 - 5); i < Mathf.Min(objects.Count, view2 + 6); i++)
+                for (var i = Mathf.Max(0, currentView - 5); i < Mathf.Min(objects.Count, currentView + 6); i++)
                 {
-                    var visible = i >= view2 - 1 && i <= view2 + 1;
+                    var visible = i >= currentView - 1 && i <= currentView + 1;
                     var go = objects[i];
                     if (visible && go == null)
                     {
                         var item = itemsToLoad[i];
                         go = Instantiate(item.prefab, objectsRoot);
-                        if (view2 < lastView)
+                        if (currentView < lastView)
                             go.transform.SetAsFirstSibling();
                         else
                             go.transform.SetAsLastSibling();
@@ -247,9 +247,9 @@ namespace Mivalix.PipeInfector
                         Destroy(go);
                     }
                 }
-                lastView = view2;
+                lastView = currentView;
             }
-            var areaIndex = levels[view2].area - 1;
+            var areaIndex = levels[currentView].area - 1;
             for (var i = 0; i < streetToggles.Length; i++) streetToggles[i].enabled = i == areaIndex;
         }
 		
