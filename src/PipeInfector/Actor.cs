@@ -148,7 +148,7 @@ namespace Mivalix.PipeInfector {
 			applianceUsingTime = useTime;
 			targetAppliance.Reserve(this);
 			if(createToolbox){
-				toolbox = GameObject.Instantiate(toolboxPrefab, transform) as GameObject;
+				toolbox = GameObject.Instantiate(toolboxPrefab, transform);
 				toolbox.transform.localPosition = Vector3.up * 2;
 			}
 			

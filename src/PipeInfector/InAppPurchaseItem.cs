@@ -87,7 +87,6 @@ namespace Mivalix.PipeInfector {
 			if (!init && currentAmount != amount){
 				image.GetComponent<Animation>().Play(PlayMode.StopAll);
 			}
-			currentAmount = amount;
 			init = false;
 		}
 

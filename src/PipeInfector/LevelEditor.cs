@@ -288,7 +288,7 @@ namespace Mivalix.PipeInfector
 
                 newObject.GetComponent<RectTransform>().position = cellItem.GetPlacePosition(cell);
                 // Rotation is stored in quarter turns, so each step is 90 degrees about z.
-                newObject.transform.localRotation = Quaternion.Euler(0, 0, 90 * (int)cellData.rotation);
+                newObject.transform.localRotation = Quaternion.Euler(0, 0, 90 * cellData.rotation);
 
                 // Re-registering adds the loaded data back to level.items and to the grid layer.
                 PlaceSceneItem(cell, cellItem);
@@ -469,7 +469,7 @@ namespace Mivalix.PipeInfector
                     cellData.rotation = cellData.solution;
                     // Index 1 is the enabled-item layer. The pipe's object is found through the
                     // grid cell at its own x and y.
-                    grid[cellData.x, cellData.y, 1].transform.localRotation = Quaternion.Euler(0, 0, 90 * (int)cellData.rotation);
+                    grid[cellData.x, cellData.y, 1].transform.localRotation = Quaternion.Euler(0, 0, 90 * cellData.rotation);
                 }
             }
         }
@@ -500,7 +500,7 @@ namespace Mivalix.PipeInfector
                 if (cellData.type == ItemType.Pipe && cellData.specialType == PipeSpecialType.None)
                 {
                     cellData.rotation = cellData.shuffle;
-                    grid[cellData.x, cellData.y, 1].transform.localRotation = Quaternion.Euler(0, 0, 90 * (int)cellData.rotation);
+                    grid[cellData.x, cellData.y, 1].transform.localRotation = Quaternion.Euler(0, 0, 90 * cellData.rotation);
                 }
             }
         }
@@ -679,7 +679,7 @@ namespace Mivalix.PipeInfector
                     seperatorTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 2000);
                 }
 
-                Cell c = (Instantiate(cellPrefab, cellsRoot) as GameObject).GetComponent<Cell>();
+                Cell c = Instantiate(cellPrefab, cellsRoot).GetComponent<Cell>();
                 // Alternate floors are tinted white and green. With the grid hidden, alpha is 0,
                 // so new cells match the ToggleGrid state.
                 c.GetComponent<Image>().color = ((i / 20) % 2) == 0 ? new Color(1, 1, 1, showGrid ? 0.5f : 0.0f) : new Color(0, 1.0f, 0, showGrid ? 0.5f : 0.0f);
