@@ -116,8 +116,8 @@ namespace Mivalix.PipeInfector
                 // The item is centred on the cell in a grid 5 columns wide and 4 rows per floor,
                 // and even sizes reach one cell further left or down. For example, width 4 at x 2
                 // spans columns 0 to 3.
-                if (cell.x - item.width / 2 >= 0 && cell.x + (item.width - 1) / 2 < 5
-                    && cell.y - item.height / 2 >= 0 && cell.y + (item.height - 1) / 2 < 4 * editor.floorNumber
+                if (cell.x - item.width / 2 >= 0 && cell.x + (item.width - 1) / 2 < Constants.floorCellWidth
+                    && cell.y - item.height / 2 >= 0 && cell.y + (item.height - 1) / 2 < Constants.floorCellHeight * editor.floorNumber
                     && editor.CheckGridAvailability(cell, null, item))
                 {
                     return cell;

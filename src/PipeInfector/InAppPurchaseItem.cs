@@ -52,7 +52,7 @@ namespace Mivalix.PipeInfector {
 			switch (type) {
 				case InAppType.DOUBLE_COINS:
 					amountText.enabled = false;
-					amount = PlayerPrefs.GetInt("CoinBooster", 0);
+					amount = PlayerPrefs.GetInt("CoinBooster", Constants.defaultDoubleCoinCount);
 				
 					// Double coins is a one-time buy. Once owned, the button is greyed out and
 					// disabled and the check is shown.
@@ -63,22 +63,22 @@ namespace Mivalix.PipeInfector {
 					}
 					break;
 				case InAppType.TOOLBOX_PACK:
-					amount = PlayerPrefs.GetInt("ToolBox", 1);
+					amount = PlayerPrefs.GetInt("ToolBox", Constants.defaultToolboxCount);
 					break;
 				case InAppType.ROSOLVE_BOOSTER:
-					amount = PlayerPrefs.GetInt("AutoResolve", 1);
+					amount = PlayerPrefs.GetInt("AutoResolve", Constants.defaultResolveCount);
 					break;
 				case InAppType.HINT_BOOSTER:
-					amount = PlayerPrefs.GetInt("Hints", 1);
+					amount = PlayerPrefs.GetInt("Hints", Constants.defaultHintCount);
 					break;
 				case InAppType.PAUSE_BOOSTER:
-					amount = PlayerPrefs.GetInt("Pause", 1);
+					amount = PlayerPrefs.GetInt("Pause", Constants.defaultPauseCount);
 					break;
 				case InAppType.SLOW_MOTION_BOOSTER:
-					amount = PlayerPrefs.GetInt("SlowMotion", 1);
+					amount = PlayerPrefs.GetInt("SlowMotion", Constants.defaultSlowCount);
 					break;
 				case InAppType.REVIVE_BOOSTER:
-					amount = PlayerPrefs.GetInt("PaidRevives", 1);
+					amount = PlayerPrefs.GetInt("PaidRevives", Constants.defaultReviveCount);
 					break;
 			}
 			amountText.text = amount.ToString();

@@ -597,9 +597,9 @@ namespace Mivalix.PipeInfector
         /// </summary>
         public void SetFloors(int floors, bool clear = true)
         {
-            cells = new Cell[5, floors * 4];
+            cells = new Cell[Constants.floorCellWidth, floors * Constants.floorCellHeight];
 
-            CellItem[,,] newGrid = new CellItem[5, floors * 4, 3];
+            CellItem[,,] newGrid = new CellItem[Constants.floorCellWidth, floors * Constants.floorCellHeight, 3];
 
             if (!clear)
             {
@@ -655,9 +655,9 @@ namespace Mivalix.PipeInfector
 
             // Each row is 100 units tall, so the scroll content is floors * 400 high. For example,
             // 3 floors gives 1200.
-            cellsRoot.parent.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, floors * 4 * 100);
+            cellsRoot.parent.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, floors * Constants.floorCellHeight * 100);
 
-            for (int i = 0; i < floors * 5 * 4; i++)
+            for (int i = 0; i < floors * Constants.floorCellWidth * Constants.floorCellHeight; i++)
             {
                 // Every 20 cells, which is 4 rows of 5, begins a new floor, so a thin line is
                 // drawn there. For example, at i = 20 the row is 4 and the line sits at y = 395,
@@ -673,7 +673,7 @@ namespace Mivalix.PipeInfector
                     seperatorImage.color = new Color(1, 1, 1, 0.25f);
                     seperatorImage.raycastTarget = false;
 
-                    seperatorTransform.anchoredPosition = new Vector2(0, (i / 5) * 100 - 5);
+                    seperatorTransform.anchoredPosition = new Vector2(0, (i / Constants.floorCellWidth) * 100 - 5);
 
                     seperatorTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 2);
                     seperatorTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 2000);
@@ -685,8 +685,8 @@ namespace Mivalix.PipeInfector
                 c.GetComponent<Image>().color = ((i / 20) % 2) == 0 ? new Color(1, 1, 1, showGrid ? 0.5f : 0.0f) : new Color(0, 1.0f, 0, showGrid ? 0.5f : 0.0f);
                 // Cells are laid out row by row, five to a row. For example, i = 13 gives x = 3
                 // and y = 2.
-                c.x = i % 5;
-                c.y = i / 5;
+                c.x = i % Constants.floorCellWidth;
+                c.y = i / Constants.floorCellWidth;
 
                 c.GetComponent<RectTransform>().anchoredPosition = new Vector2(c.x * 100, c.y * 100);
                 c.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 100);

@@ -74,7 +74,7 @@ namespace Mivalix.PipeInfector
 		{
 			LoadLevels();
 			
-			var golds = PlayerPrefs.GetInt("Golds", 1000);
+			var golds = PlayerPrefs.GetInt("Golds", Constants.defaultCoinCount);
 			coinsText.text = golds.ToString("N0");
 
 			var infects = PlayerPrefs.GetInt("Infection", 0);
